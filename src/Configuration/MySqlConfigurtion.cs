@@ -15,9 +15,6 @@ namespace GaldaLor.DataProtection.Common.Utils.Configuration
         {
             if (mySqlConfigParameter is null)
             {
-                mySqlConfigParameter = new MySqlConfigParameter();
-                // The field is assigned before loading, so if loading throws, later calls return
-                // the empty parameter object instead of retrying.
                 return InitializeConfig(new CryptoService());
             }
 
@@ -27,12 +24,14 @@ namespace GaldaLor.DataProtection.Common.Utils.Configuration
         private static MySqlConfigParameter InitializeConfig(ICryptoService cryptoService)
         {
             const string filePath = @"/etc/mysql/passwd.conf";
-            mySqlConfigParameter = JsonConvert.DeserializeObject<MySqlConfigParameter>(File.ReadAllText(filePath));
+            var configParameter = JsonConvert.DeserializeObject<MySqlConfigParameter>(File.ReadAllText(filePath));
             // The user name serves as the salt, so changing the user in the file requires
             // re-encrypting the password.
-            string password = cryptoService.Decrypt(mySqlConfigParameter.password, mySqlConfigParameter.user, use128BitKey: true);
+            string password = cryptoService.Decrypt(configParameter.password, configParameter.user, use128BitKey: true);
 
-            mySqlConfigParameter.password = password;
+            configParameter.password = password;
+            // Cached only once the password is decrypted, so a failed load is retried on the next call.
+            mySqlConfigParameter = configParameter;
 
             return mySqlConfigParameter;
         }
