@@ -9,7 +9,7 @@ namespace GaldaLor.DataProtection.Common.Utils.Tests
         private readonly ICryptoService crypto = new CryptoService();
 
         [Fact]
-        public void MySqlSettingsLoadOnceTheFileIsThere()
+        public async Task MySqlSettingsLoadOnceTheFileIsThere()
         {
             const string filePath = "/etc/mysql/passwd.conf";
             Assert.False(File.Exists(filePath), "the test would overwrite " + filePath);
@@ -20,9 +20,17 @@ namespace GaldaLor.DataProtection.Common.Utils.Tests
             File.WriteAllText(filePath, $"{{\"user\":\"dbuser\",\"password\":\"{password}\",\"port\":3306,\"server\":\"db\",\"database\":\"app\"}}");
             try
             {
-                var settings = MySqlConfiguration.GetMySqlConfiguration();
-
-                Assert.Equal(("dbuser", "dbpass", 3306, "db", "app"), (settings.user, settings.password, settings.port, settings.server, settings.database));
+                // Several callers at first use must all get the loaded settings.
+                var start = new Barrier(8);
+                var loads = Enumerable.Range(0, 8).Select(_ => Task.Factory.StartNew(() =>
+                {
+                    start.SignalAndWait();
+                    return MySqlConfiguration.GetMySqlConfiguration();
+                }, TaskCreationOptions.LongRunning)).ToArray();
+                foreach (var settings in await Task.WhenAll(loads))
+                {
+                    Assert.Equal(("dbuser", "dbpass", 3306, "db", "app"), (settings.user, settings.password, settings.port, settings.server, settings.database));
+                }
             }
             finally
             {

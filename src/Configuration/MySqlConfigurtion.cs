@@ -4,8 +4,8 @@ using GaldaLor.DataProtection.Common.Utils.Cryptography;
 namespace GaldaLor.DataProtection.Common.Utils.Configuration
 {
     /// <summary>
-    /// Lazily loads the MySQL settings once per process and keeps them with the password already
-    /// decrypted.
+    /// Lazily loads the MySQL settings and, once a load succeeds, keeps them with the password
+    /// already decrypted.
     /// </summary>
     public static class MySqlConfiguration
     {
